@@ -1,0 +1,7 @@
+/*
+ * An empty MonoBehaviour with no fields or behaviour of its own.
+ */
+using UnityEngine;
+
+public class Template : MonoBehaviour {
+}
