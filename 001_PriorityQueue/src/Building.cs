@@ -87,6 +87,12 @@ public class Building : MonoBehaviour
 		}
 	}
 	
+	void OnMouseUpAsButton()
+	{
+		if(!Main.MouseInputConsumed)
+			Map.Instance.SelectBuilding(this);
+	}
+	
 	public float GetHeight()
 	{
 		Collider col = GetComponent<Collider>();

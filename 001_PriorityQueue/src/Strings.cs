@@ -54,6 +54,7 @@ public class Strings
 
         if (activeLang != lang)
         {
+            activeLang = lang;
             if (cache == null )
                 cache = new Dictionary<int, string>();
             else 

@@ -14,6 +14,7 @@ public class StringsAsset : ScriptableObject
     {
         if (activeLang != lang)
         {
+            activeLang = lang;
             if (cache == null)
                 cache = new Dictionary<int, string>();
             else
