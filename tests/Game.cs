@@ -52,8 +52,10 @@ static class Game
     public static void Register(string name, string password = "secret1", string email = null)
     {
         Do("call GameGUI Show Register", "type GameGUI/Register/regScreen " + name + "Screen", "type GameGUI/Register/regNm " + name,
-            "type GameGUI/Register/regEmail " + (email ?? name + "@example.com"), "type GameGUI/Register/regPw " + password,
-            "click GameGUI/Register/termsToggle", "click GameGUI/Register/regButton");
+            "type GameGUI/Register/regEmail " + (email ?? name + "@example.com"), "type GameGUI/Register/regPw " + password);
+        if (!Get<UnityEngine.UI.Toggle>("GameGUI/Register/termsToggle").isOn)
+            Do("click GameGUI/Register/termsToggle");
+        Do("click GameGUI/Register/regButton");
     }
 
     public static void Login(string name, string password = "secret1")
