@@ -157,6 +157,9 @@ namespace UnityEngine
             var at = ((RectTransform)go.transform).anchoredPosition;
             if (at.x != 0 || at.y != 0)
                 sb.Append(" [at ").Append(at).Append(']');
+            var pos = go.transform.position;
+            if (pos.x != 0 || pos.y != 0 || pos.z != 0)
+                sb.Append(" [position ").Append(pos).Append(']');
             foreach (var c in go.components)
             {
                 if (c is Text) sb.Append(" \"").Append(((Text)c).text).Append('"');

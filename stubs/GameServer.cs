@@ -74,16 +74,25 @@ namespace Parse
             return accounts.TryGetValue(username, out a) && a.EmailCode == code && (a.EmailVerified = true);
         }
 
+        /// <summary>Answers on the next frame, as a reply over the network would come later.</summary>
         internal static Task<T> Answer<T>(Func<T> work)
         {
-            try
+            var reply = new TaskCompletionSource<T>();
+            Action answer = null;
+            answer = () =>
             {
-                return Task.FromResult(work());
-            }
-            catch (ParseException e)
-            {
-                return Task.FromException<T>(e);
-            }
+                UnityEngine.Engine.tickers.Remove(answer);
+                try
+                {
+                    reply.SetResult(work());
+                }
+                catch (ParseException e)
+                {
+                    reply.SetException(e);
+                }
+            };
+            UnityEngine.Engine.tickers.Add(answer);
+            return reply.Task;
         }
 
         static ParseException Fail(string message)

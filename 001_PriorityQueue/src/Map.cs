@@ -26,6 +26,11 @@ public class Map : MonoBehaviour
         OnSettingsChanged();
     }
 
+    void Start()
+    {
+        GameGUI.ShowLoad(false);
+    }
+
     void OnDestroy()
     {
         Instance = null;
