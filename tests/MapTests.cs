@@ -7,7 +7,7 @@ public class MapTests
 {
     const string Units = "GameGUI/[x]buildingPanel/unitInfoListView/unitInfoContainer/UnitInfo-";
 
-    static void OpenTown(string player, string town = "T1")
+    internal static void OpenTown(string player, string town = "T1")
     {
         Game.NewStart();
         Game.Do("call GameGUI TutorialSetting 2");
