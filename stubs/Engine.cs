@@ -56,11 +56,6 @@ namespace UnityEngine
             return !(a == b);
         }
 
-        public static implicit operator bool(Object o)
-        {
-            return !IsNull(o);
-        }
-
         public override bool Equals(object o)
         {
             return ReferenceEquals(this, o);
@@ -282,7 +277,6 @@ namespace UnityEngine
             foreach (var go in LiveObjects().ToList())
                 DestroyNow(go);
             all.Clear(); behaviours.Clear(); coroutines.Clear(); destroyQueue.Clear(); sceneOps.Clear(); tickers.Clear();
-            Time.time = 0;
             Running = true;
             activeScene = firstScene;
             BuildScene(firstScene);
@@ -416,7 +410,6 @@ namespace UnityEngine
                 t();
             ResumeCoroutines(true);
             EndOfFrame();
-            Time.time += Time.deltaTime;
             Input.keysDown.Clear();
         }
 

@@ -56,7 +56,7 @@ namespace UnityEngine
             try
             {
                 GameObject go = words.Length > 1 && words[0] != "wait" && words[0] != "key" ? Find(words[1]) : null;
-                if (go == null && words.Length > 1 && words[0] != "wait" && words[0] != "key" && words[0] != "show")
+                if (go == null && words.Length > 1 && words[0] != "wait" && words[0] != "key")
                 {
                     Console.WriteLine("no object at " + words[1]);
                     return;

@@ -15,12 +15,11 @@ namespace UnityEngine
     {
         public const float fixedDeltaTime = 0.02f;
         public static float deltaTime { get { return fixedDeltaTime; } }
-        public static float time { get; internal set; }
     }
 
-    public enum KeyCode { None, Tab, Return, Escape, Space, Backspace }
+    public enum KeyCode { None, Tab, Escape }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Began, Ended }
 
     public struct Touch
     {
@@ -256,7 +255,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) { Console.WriteLine("[log] " + message); }
         public static void LogErrorFormat(string format, params object[] args) { Console.WriteLine("[error] " + string.Format(format, args)); }
         public static void LogException(Exception e) { Console.WriteLine("[exception] " + e); }
     }

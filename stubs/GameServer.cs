@@ -205,6 +205,8 @@ namespace Parse
                 case "getPlayer":
                     return PlayerData(a);
                 case "updateProfile":
+                    bool newContact = Str(p, "email") != a.Email && Str(p, "email").Length > 0
+                        || Str(p, "phone") != a.Phone && Str(p, "phone").Length > 0;
                     if (Str(p, "email") != a.Email)
                         SetEmail(a, Str(p, "email"));
                     if (Str(p, "phone") != a.Phone)
@@ -218,7 +220,7 @@ namespace Parse
                     a.SellNotifySMS = (bool)p["notifySaleSMS"];
                     a.Reinvest = (bool)p["reinvest"];
                     a.PayoutOpt = (int)p["payout"];
-                    return a.EmailVerified || a.Email.Length == 0 ? a.PhoneVerified || a.Phone.Length == 0 ? "0" : "1" : "1";
+                    return newContact ? "1" : "0";
                 case "changeScreenName":
                     a.ScreenName = Str(p, "screenName");
                     return true;

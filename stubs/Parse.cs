@@ -33,10 +33,7 @@ namespace Parse
 
         public ParseObject(string className)
         {
-            ClassName = className;
         }
-
-        public string ClassName { get; private set; }
 
         public object this[string key]
         {

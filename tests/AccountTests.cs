@@ -118,7 +118,7 @@ public class AccountTests
             "select GameGUI/Profile2/countryDrop 12", "call GameGUI OpenProfile 3", "call GameGUI OpenProfile 2");
         Assert.Equal(string.Empty, Game.Get<InputField>("GameGUI/Profile2/pPhone").text);
         Game.Do("type GameGUI/Profile2/pPhone 082 555 0101", "select GameGUI/Profile2/countryDrop 12");
-        string printed = Game.Do("click GameGUI/Profile2/../Profile3/pReinvest", "call GameGUI SubmitProfile");
+        string printed = Game.Do("call GameGUI SubmitProfile");
         Assert.Contains("[text to 0825550101]", printed);
         Assert.Equal("ZA", Main.Player.CountryCode);
         Assert.Equal("0825550101", Main.Player.Phone);
@@ -126,7 +126,11 @@ public class AccountTests
 
         Game.Do("call GameGUI HideVerifyPhone", "call GameGUI OpenProfile 2");
         Assert.Equal(12, Game.Get<Dropdown>("GameGUI/Profile2/countryDrop").value);
-        Assert.Empty(Game.Do("call GameGUI SubmitProfile").Trim());
+        Game.Do("call GameGUI OpenProfile 3", "click GameGUI/Profile3/pReinvest",
+            "type GameGUI/Profile3/payoutPanel/payoutPanels0/pWallet 1BoatSLRHtKNngkdXEeobR76b53LETtpyT", "call GameGUI SubmitProfile");
+        Assert.False(Main.Player.Reinvest);
+        Assert.Equal("1BoatSLRHtKNngkdXEeobR76b53LETtpyT", Main.Player.Wallet);
+        Assert.False(Game.Shown("GameGUI/VerifyPhone"));
     }
 
     [Fact]
