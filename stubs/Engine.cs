@@ -362,7 +362,7 @@ namespace UnityEngine
 
         static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
 
-        public static bool Send(Component c, string message)
+        public static void Send(Component c, string message)
         {
             MethodInfo m;
             var key = (c.GetType(), message);
@@ -373,7 +373,7 @@ namespace UnityEngine
                 messageCache[key] = m;
             }
             if (m == null)
-                return false;
+                return;
             try
             {
                 m.Invoke(c, null);
@@ -382,7 +382,6 @@ namespace UnityEngine
             {
                 Debug.LogException(e.InnerException);
             }
-            return true;
         }
 
         static bool Alive(MonoBehaviour mb)

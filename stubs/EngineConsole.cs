@@ -55,8 +55,9 @@ namespace UnityEngine
             float seconds = 0.5f;
             try
             {
-                GameObject go = words.Length > 1 && words[0] != "wait" && words[0] != "key" ? Find(words[1]) : null;
-                if (go == null && words.Length > 1 && words[0] != "wait" && words[0] != "key")
+                bool hasPath = words.Length > 1 && words[0] != "wait" && words[0] != "key";
+                GameObject go = hasPath ? Find(words[1]) : null;
+                if (hasPath && go == null)
                 {
                     Console.WriteLine("no object at " + words[1]);
                     return;

@@ -178,31 +178,32 @@ public class Net : MonoBehaviour
         });
     }
 
-    public IEnumerator VerifyEmail(string code)
+    IEnumerator Verify(string function, string code, Action onVerified)
     {
-        yield return Call("verifyEmail", new Dictionary<string, object> { { "code", code } }, r =>
+        yield return Call(function, new Dictionary<string, object> { { "code", code } }, r =>
         {
             if ((bool)r)
-            {
-                Main.Player.EmailVerified = true;
-                GameGUI.Instance.AfterVerifyEmail();
-            }
+                onVerified();
             else
                 GameGUI.ShowMessage(Strings.Get(41), Strings.Get(Strings._OK));
         });
     }
 
+    public IEnumerator VerifyEmail(string code)
+    {
+        yield return Verify("verifyEmail", code, () =>
+        {
+            Main.Player.EmailVerified = true;
+            GameGUI.Instance.AfterVerifyEmail();
+        });
+    }
+
     public IEnumerator VerifyPhone(string code)
     {
-        yield return Call("verifyPhone", new Dictionary<string, object> { { "code", code } }, r =>
+        yield return Verify("verifyPhone", code, () =>
         {
-            if ((bool)r)
-            {
-                Main.Player.PhoneVerified = true;
-                GameGUI.Instance.AfterVerifyPhone();
-            }
-            else
-                GameGUI.ShowMessage(Strings.Get(41), Strings.Get(Strings._OK));
+            Main.Player.PhoneVerified = true;
+            GameGUI.Instance.AfterVerifyPhone();
         });
     }
 
