@@ -7,6 +7,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -142,7 +143,16 @@ namespace UnityEngine
                 if (m == null)
                     continue;
                 var values = m.GetParameters().Select((p, i) => Convert.ChangeType(args[i + 1], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
-                var result = m.Invoke(mb, values);
+                object result;
+                try
+                {
+                    result = m.Invoke(mb, values);
+                }
+                catch (TargetInvocationException e)
+                {
+                    Debug.LogException(e.InnerException);
+                    return;
+                }
                 if (result is System.Collections.IEnumerator)
                     mb.StartCoroutine((System.Collections.IEnumerator)result);
                 return;
@@ -155,6 +165,8 @@ namespace UnityEngine
             if (!go.activeInHierarchy)
                 return;
             sb.Append(' ', depth * 2).Append(go.name);
+            if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject == go)
+                sb.Append(" [selected]");
             var at = ((RectTransform)go.transform).anchoredPosition;
             if (at.x != 0 || at.y != 0)
                 sb.Append(" [at ").Append(at).Append(']');

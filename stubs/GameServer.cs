@@ -1,11 +1,14 @@
 /*
- * Stand-in for the game's backend: a plain game server living in this process, holding its data in
- * memory (accounts, sessions, player values, the units of towns T1 and T2, transactions,
- * verification codes). Mails and texts it would send are printed. Parse's client calls reach it.
+ * Stand-in for the game's backend: a plain game server living in this process (accounts, sessions,
+ * player values, the units of towns T1 and T2, transactions, verification codes). All but the
+ * sessions last from one start to the next in gameserver.json beside the program, or the file
+ * GAMESERVER_FILE names. Mails and texts it would send are printed. Parse's client calls reach it.
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
 
 namespace Parse
@@ -16,13 +19,23 @@ namespace Parse
         public static string AcceptedClientVersion = "000";
         public static int NewPlayerRegals = 500;
         public static float ZarPerUsd = 14.5f;
+        /// <summary>While set, every call fails as when the server can't be reached.</summary>
+        public static bool Down;
 
         class Account
         {
             public string Username, Password, ScreenName, Email = string.Empty, Phone = string.Empty, Wallet = string.Empty,
                 PayPal = string.Empty, Country = string.Empty, EmailCode, PhoneCode;
             public bool BuyNotify, SellNotify, BuyNotifySMS, SellNotifySMS, Reinvest = true, EmailVerified, PhoneVerified;
-            public int PayoutOpt, Regals, Tokens = 0;
+            public int PayoutOpt, Regals, Tokens = 0, MostOwned;
+        }
+
+        /// <summary>What the file keeps.</summary>
+        class Data
+        {
+            public List<Account> Accounts;
+            public Dictionary<int, string> Owners;
+            public List<string[]> Transactions;
         }
 
         class Unit
@@ -38,14 +51,21 @@ namespace Parse
         static Dictionary<int, Unit> units;
         static List<string[]> transactions;
         static readonly System.Random rng = new System.Random();
+        static readonly JsonSerializerOptions json = new JsonSerializerOptions { IncludeFields = true };
+        static string saved;
+
+        static string FilePath
+        {
+            get { return Environment.GetEnvironmentVariable("GAMESERVER_FILE") ?? Path.Combine(AppContext.BaseDirectory, "gameserver.json"); }
+        }
 
         static GameServer()
         {
-            Reset();
+            Reload();
         }
 
-        /// <summary>Forgets every account, session, purchase and transaction.</summary>
-        public static void Reset()
+        /// <summary>A new start: no sessions, the rest read again from the file.</summary>
+        public static void Reload()
         {
             accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
             sessions = new Dictionary<string, string>();
@@ -58,6 +78,23 @@ namespace Parse
                     units[u.Id] = u;
                 }
             ParseUser.CurrentUser = null;
+            saved = File.Exists(FilePath) ? File.ReadAllText(FilePath) : null;
+            if (saved == null)
+                return;
+            var data = JsonSerializer.Deserialize<Data>(saved, json);
+            foreach (var a in data.Accounts)
+                accounts[a.Username] = a;
+            foreach (var o in data.Owners)
+                units[o.Key].Owner = o.Value;
+            transactions = data.Transactions;
+        }
+
+        static void Save()
+        {
+            string now = JsonSerializer.Serialize(new Data { Accounts = accounts.Values.ToList(), Transactions = transactions,
+                Owners = units.Values.Where(u => u.Owner != null).ToDictionary(u => u.Id, u => u.Owner) }, json);
+            if (now != saved)
+                File.WriteAllText(FilePath, saved = now);
         }
 
         /// <summary>Ends every session of a user, as the backend does when they expire.</summary>
@@ -74,7 +111,7 @@ namespace Parse
             return accounts.TryGetValue(username, out a) && a.EmailCode == code && (a.EmailVerified = true);
         }
 
-        /// <summary>Answers on the next frame, as a reply over the network would come later.</summary>
+        /// <summary>Answers on the next frame, as a reply over the network would come later; a call that throws fails its answer.</summary>
         internal static Task<T> Answer<T>(Func<T> work)
         {
             var reply = new TaskCompletionSource<T>();
@@ -84,9 +121,13 @@ namespace Parse
                 UnityEngine.Engine.tickers.Remove(answer);
                 try
                 {
-                    reply.SetResult(work());
+                    if (Down)
+                        throw new ParseException(ParseException.ErrorCode.OtherCause, "The server can't be reached.");
+                    T result = work();
+                    Save();
+                    reply.SetResult(result);
                 }
-                catch (ParseException e)
+                catch (Exception e)
                 {
                     reply.SetException(e);
                 }
@@ -131,27 +172,27 @@ namespace Parse
                 sessions.Remove(session);
         }
 
-        static string NewCode()
+        /// <summary>Sends a new verification code by mail or text to an address, if there is one.</summary>
+        static string SendCode(string how, string to)
         {
-            return rng.Next(100000, 1000000).ToString();
+            string code = rng.Next(100000, 1000000).ToString();
+            if (!string.IsNullOrEmpty(to))
+                Console.WriteLine("[{0} to {1}] Your verification code is {2}", how, to, code);
+            return code;
         }
 
         static void SetEmail(Account a, string email)
         {
             a.Email = email;
             a.EmailVerified = false;
-            a.EmailCode = NewCode();
-            if (!string.IsNullOrEmpty(email))
-                Console.WriteLine("[mail to {0}] Your verification code is {1}", email, a.EmailCode);
+            a.EmailCode = SendCode("mail", email);
         }
 
         static void SetPhone(Account a, string phone)
         {
             a.Phone = phone;
             a.PhoneVerified = false;
-            a.PhoneCode = NewCode();
-            if (!string.IsNullOrEmpty(phone))
-                Console.WriteLine("[text to {0}] Your verification code is {1}", phone, a.PhoneCode);
+            a.PhoneCode = SendCode("text", phone);
         }
 
         static IEnumerable<Unit> Owned(Account a)
@@ -171,7 +212,7 @@ namespace Parse
                 { "emailVerified", a.EmailVerified }, { "phoneVerified", a.PhoneVerified },
                 { "regals", a.Regals }, { "tokens", a.Tokens }, { "unitsOwned", owned }, { "totalValue", value },
                 { "devPoints", value / 10f }, { "devTR", owned },
-                { "achievements", string.Join(";", Enumerable.Range(0, 22).Select(i => owned >= i + 1 ? "1" : "0")) }
+                { "achievements", string.Join(";", Enumerable.Range(0, 22).Select(i => a.MostOwned >= i + 1 ? "1" : "0")) }
             };
         }
 
@@ -232,10 +273,10 @@ namespace Parse
                 case "verifyPhone":
                     return a.PhoneVerified = a.PhoneVerified || Str(p, "code") == a.PhoneCode;
                 case "resendVerifyEmail":
-                    SetEmail(a, a.Email);
+                    a.EmailCode = SendCode("mail", a.Email);
                     return true;
                 case "resendVerifyPhone":
-                    SetPhone(a, a.Phone);
+                    a.PhoneCode = SendCode("text", a.Phone);
                     return true;
                 case "checkEmailVerified":
                     return a.EmailVerified;
@@ -273,6 +314,7 @@ namespace Parse
                         count++;
                         total += u.Price;
                     }
+                    a.MostOwned = Math.Max(a.MostOwned, Owned(a).Count());
                     return new Dictionary<string, object> { { "count", count }, { "total", total } };
             }
             throw Fail("Unknown function " + name);

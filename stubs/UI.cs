@@ -62,7 +62,7 @@ namespace UnityEngine.UI
     {
         public bool interactable = true;
 
-        /// <summary>The next active selectable below this one among its siblings.</summary>
+        /// <summary>The next active, interactable selectable below this one among its siblings.</summary>
         public Selectable FindSelectableOnDown()
         {
             var parent = transform.parent;
@@ -71,7 +71,7 @@ namespace UnityEngine.UI
             for (int i = parent.children.IndexOf(transform) + 1; i < parent.childCount; i++)
             {
                 var s = parent.GetChild(i).GetComponent<Selectable>();
-                if (s != null && s.gameObject.activeInHierarchy)
+                if (s != null && s.interactable && s.gameObject.activeInHierarchy)
                     return s;
             }
             return null;
@@ -125,6 +125,7 @@ namespace UnityEngine.UI
             get { return selected; }
             set
             {
+                value = Math.Max(0, Math.Min(value, options.Count - 1));
                 if (selected == value)
                     return;
                 selected = value;
@@ -140,6 +141,7 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float> { }
 
         public SliderEvent onValueChanged = new SliderEvent();
+        public float minValue, maxValue = 1;
         float current;
 
         public float value
@@ -147,6 +149,7 @@ namespace UnityEngine.UI
             get { return current; }
             set
             {
+                value = Mathf.Clamp(value, minValue, maxValue);
                 if (current == value)
                     return;
                 current = value;

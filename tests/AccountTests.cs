@@ -77,11 +77,16 @@ public class AccountTests
         Assert.False(Game.Shown("GameGUI/[x]overmap/townsContainer/T2/lockIcon"));
         Assert.True(Game.Shown("GameGUI/[x]overmap/townsContainer/T3/lockIcon"));
 
-        Game.Do("quit");
+        Main.Instance.StartCoroutine(Net.Instance.BuyUnits(new[] { new BuildingUnit { id = 1 } }.ToList(), (n, t) => { }));
+        Game.Do("wait 0.1", "quit");
         PlayerPrefs.Save();
         Game.Restart();
         Assert.Equal("carol", Game.Get<InputField>("GameGUI/Login/loginNm").text);
         Assert.Equal("secret1", Game.Get<InputField>("GameGUI/Login/loginPw").text);
+        Game.Do("click GameGUI/Login/loginButton");
+        Assert.Equal("480", Game.Get<Text>("GameGUI/[x]commonPanel/playerInfoPanel/regalsText").text);
+        Assert.Equal("20 Regals", Game.Get<Text>("GameGUI/[x]commonPanel/playerInfoPanel/valueText").text);
+        Assert.True(Game.Shown("GameGUI/[x]commonPanel/notifyButton"));
     }
 
     [Fact]
@@ -199,6 +204,7 @@ public class AccountTests
         string printed = Game.Do("type GameGUI/Support/supportMessage Please help me", "call GameGUI SendSupportMessage");
         Assert.Contains("[mail to support] from me@example.com: Please help me", printed);
         Assert.Equal(Strings.Get(42), Message());
+        Assert.True(Game.Shown("GameGUI/Login"));
     }
 
     [Fact]
@@ -216,8 +222,17 @@ public class AccountTests
         Assert.Equal(6, container.childCount);
         Assert.Equal(string.Format(Strings.Get(37), "ivyScreen", "20"), container.GetChild(1).GetComponent<Text>().text);
 
+        GameServer.Down = true;
+        Game.Do("wait 60");
+        GameServer.Down = false;
+        Main.Instance.StartCoroutine(Net.Instance.BuyUnits(new[] { new BuildingUnit { id = 4 } }.ToList(), (n, t) => { }));
+        Game.Do("wait 60");
+        Assert.Equal(8, container.childCount);
+
         Game.Do("call GameGUI Logout");
         Game.Login("hal");
+        Game.Do("wait 60");
+        Assert.Equal(8, container.childCount);
         Main.Instance.StartCoroutine(Net.Instance.BuyUnits(Enumerable.Range(1, 12).Select(i => new BuildingUnit { id = i }).ToList(), (n, t) => { }));
         Game.Do("wait 60");
         Assert.Equal(20, container.childCount);
@@ -263,6 +278,8 @@ public class AccountTests
         Assert.Equal("145", Game.Get<Text>("GameGUI/Shop/shopPayTypePanel1/zarValue").text);
         Game.Do("click GameGUI/Shop/shopAmount2");
         Assert.Equal("725", Game.Get<Text>("GameGUI/Shop/shopPayTypePanel1/zarValue").text);
+        Game.Do("click GameGUI/Shop/shopAmount2");
+        Assert.True(Game.Get<Toggle>("GameGUI/Shop/shopAmount2").isOn);
         string printed = Game.Do("click GameGUI/Shop/shopPayType0", "click GameGUI/Shop/shopPayTypePanel0/btcButton");
         Assert.Contains("[browser] open http://shop.citygame.example/product/50-regal-coins-50/", printed);
     }

@@ -9,17 +9,20 @@ using Xunit;
 static class Game
 {
     public static readonly string Prefs = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "citygame-test-prefs.txt");
+    public static readonly string ServerData = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "citygame-test-server.json");
 
-    /// <summary>A first start: no PlayerPrefs yet.</summary>
+    /// <summary>A first start: no PlayerPrefs yet, an empty backend.</summary>
     public static void NewStart(bool mobile = false)
     {
         File.Delete(Prefs);
+        File.Delete(ServerData);
         Restart(mobile);
     }
 
     public static void Restart(bool mobile = false)
     {
         Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", Prefs);
+        Environment.SetEnvironmentVariable("GAMESERVER_FILE", ServerData);
         Scenes.Start(mobile);
     }
 

@@ -33,8 +33,9 @@ public class MapTests
         Assert.True(Game.Shown("GameGUI/[x]commonPanel/filterBar"));
         Assert.True(Game.Shown("GameGUI/[x]mobileControls"));
 
-        Game.Do("call GameGUI BackToMap");
+        Game.Do("click Map/B1", "call GameGUI BackToMap");
         Assert.Null(Game.Find("Map"));
+        Assert.False(Game.Shown("GameGUI/[x]buildingPanel"));
         Assert.True(Game.Shown("GameGUI/[x]overmap"));
         Assert.False(Game.Shown("GameGUI/[x]commonPanel/filterBar"));
 

@@ -128,8 +128,6 @@ public class StartTests
     [Fact]
     public void LanguageSwitchUpdatesLabelsAndSwitchesBack()
     {
-        string file = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", "strings", "language1.txt");
-        File.WriteAllText(file, "1 Laden ...\r\n903 Beenden\r\n");
         try
         {
             Game.NewStart();
@@ -142,7 +140,6 @@ public class StartTests
         }
         finally
         {
-            File.Delete(file);
             Strings.Init(0);
         }
     }

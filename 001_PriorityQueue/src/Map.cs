@@ -1,7 +1,8 @@
 /*
  * Root of a town scene. Gives the GUI its way into the town: picking a building (its units are
  * loaded through Net before the building panel shows them), search markers above the buildings
- * holding found units, and the decor and vehicles following the settings.
+ * holding found units, and the decor and vehicles following the settings. The building panel closes
+ * with the town.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -34,6 +35,8 @@ public class Map : MonoBehaviour
     void OnDestroy()
     {
         Instance = null;
+        if (GameGUI.Instance != null)
+            GameGUI.Instance.HideBuildingPanel();
     }
 
     public void SelectBuilding(Building b)

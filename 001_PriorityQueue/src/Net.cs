@@ -108,11 +108,11 @@ public class Net : MonoBehaviour
         yield return Call("getPlayer", null, r =>
         {
             ReadPlayer((IDictionary<string, object>)r, true);
-            transactionsSeen = 0;
             GameGUI.ShowLoad(false);
             GameGUI.HideActivePanel();
             Main.Instance.OnUserLogedIn();
             GameGUI.OnUserLogin();
+            GameGUI.Instance.CheckNotify();
         });
     }
 
@@ -233,19 +233,26 @@ public class Net : MonoBehaviour
     {
         yield return Call("supportRequest", new Dictionary<string, object> { { "email", email }, { "message", message } }, r =>
         {
-            GameGUI.HideActivePanel();
+            if (string.IsNullOrEmpty(Main.Player.Username))
+                GameGUI.ShowPanel("Login");
+            else
+                GameGUI.HideActivePanel();
             GameGUI.ShowMessage(Strings.Get(42), Strings.Get(Strings._OK));
         });
     }
 
+    /// <summary>Hands on the rows added since the last call, or null when the call failed (not when the session ended).</summary>
     public IEnumerator GetLastTransactions(Action<List<string[]>> callback)
     {
+        List<string[]> rows = null;
         yield return Call("getLastTransactions", new Dictionary<string, object> { { "after", transactionsSeen } }, r =>
         {
             IDictionary<string, object> d = (IDictionary<string, object>)r;
             transactionsSeen = (int)d["count"];
-            callback(((IList<object>)d["rows"]).Cast<string[]>().ToList());
+            rows = ((IList<object>)d["rows"]).Cast<string[]>().ToList();
         });
+        if (rows != null || Main.Player.Username != null)
+            callback(rows);
     }
 
     public IEnumerator GetZarValue()
