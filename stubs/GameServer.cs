@@ -59,12 +59,7 @@ namespace Parse
             get { return Environment.GetEnvironmentVariable("GAMESERVER_FILE") ?? Path.Combine(AppContext.BaseDirectory, "gameserver.json"); }
         }
 
-        static GameServer()
-        {
-            Reload();
-        }
-
-        /// <summary>A new start: no sessions, the rest read again from the file.</summary>
+        /// <summary>A new start (the start calls it first): no sessions, the rest read again from the file.</summary>
         public static void Reload()
         {
             accounts = new Dictionary<string, Account>(StringComparer.OrdinalIgnoreCase);
