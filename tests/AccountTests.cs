@@ -82,8 +82,8 @@ public class AccountTests
         PlayerPrefs.Save();
         Game.Restart();
         Assert.Equal("carol", Game.Get<InputField>("GameGUI/Login/loginNm").text);
-        Assert.Equal("secret1", Game.Get<InputField>("GameGUI/Login/loginPw").text);
-        Game.Do("click GameGUI/Login/loginButton");
+        Assert.Equal("", Game.Get<InputField>("GameGUI/Login/loginPw").text);
+        Game.Do("type GameGUI/Login/loginPw secret1", "click GameGUI/Login/loginButton");
         Assert.Equal("480", Game.Get<Text>("GameGUI/[x]commonPanel/playerInfoPanel/regalsText").text);
         Assert.Equal("20 Regals", Game.Get<Text>("GameGUI/[x]commonPanel/playerInfoPanel/valueText").text);
         Assert.True(Game.Shown("GameGUI/[x]commonPanel/notifyButton"));

@@ -674,7 +674,7 @@ public class GameGUI : MonoBehaviour
 
         if (rememberMeToggle.isOn) {
             PlayerPrefs.SetString("user.nm", userNm);
-            PlayerPrefs.SetString("user.pw", userPw);
+            PlayerPrefs.SetString("user.pw", string.Empty);
         } else {
             PlayerPrefs.SetString("user.nm", string.Empty);
             PlayerPrefs.SetString("user.pw", string.Empty);
@@ -1311,7 +1311,7 @@ public class GameGUI : MonoBehaviour
 						currResId = resolutionIds.Count-1;
 					}
 				}
-                if (currResId < 0) {
+                if (currResId < 0 && resolutionIds.Count > 0) {
                     currResId = resolutionIds.Count-1;
                     int resId = resolutionIds[currResId];
                     Screen.SetResolution(Screen.resolutions[resId].width, Screen.resolutions[resId].height, Screen.fullScreen);
