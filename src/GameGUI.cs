@@ -631,13 +631,13 @@ public class GameGUI : MonoBehaviour
 
         if(email.Length < 3 || !email.Contains("@"))
         {
-            ShowMessage(Strings.Get(4), Strings.Get(900));
+            ShowMessage(Strings.Get(4), Strings.Get(Strings._OK));
             return;
         }
 
         if(supportMsg.Length < 5)
         {
-            ShowMessage(Strings.Get(34), Strings.Get(900));
+            ShowMessage(Strings.Get(34), Strings.Get(Strings._OK));
             return;
         }
 
@@ -681,11 +681,11 @@ public class GameGUI : MonoBehaviour
         }
 
         if (userNm.Length < 3) {
-            ShowMessage(Strings.Get(6), Strings.Get(900));
+            ShowMessage(Strings.Get(6), Strings.Get(Strings._OK));
             return;
         }
         if (userPw.Length < 5) {
-            ShowMessage(Strings.Get(5), Strings.Get(900));
+            ShowMessage(Strings.Get(5), Strings.Get(Strings._OK));
             return;
         }
         StartCoroutine(Net.Instance.Login(userNm, userPw));
@@ -699,15 +699,15 @@ public class GameGUI : MonoBehaviour
         string userE = regEmail.text.Trim();
 
         if (userS.Length < 3) {
-            ShowMessage(Strings.Get(22), Strings.Get(900));
+            ShowMessage(Strings.Get(22), Strings.Get(Strings._OK));
             return;
         }
         if (userNm.Length < 3) {
-            ShowMessage(Strings.Get(6), Strings.Get(900));
+            ShowMessage(Strings.Get(6), Strings.Get(Strings._OK));
             return;
         }
         if (userE.Length < 5) {
-            ShowMessage(Strings.Get(4), Strings.Get(900));
+            ShowMessage(Strings.Get(4), Strings.Get(Strings._OK));
             return;
         }
         if (!QuickCheckPassword(userPw, userNm)) {
@@ -722,7 +722,7 @@ public class GameGUI : MonoBehaviour
 
     private bool QuickCheckPassword(string pw, string nm) {
         if (pw.Length < 5 || (pw.ToLower().Contains(nm.ToLower()) && nm.Length > 0)) {
-            ShowMessage(Strings.Get(5), Strings.Get(900));
+            ShowMessage(Strings.Get(5), Strings.Get(Strings._OK));
             return false;
         }
         return true;
@@ -781,21 +781,21 @@ public class GameGUI : MonoBehaviour
             if (email.Length < 3 || !email.Contains("@"))
             {
                 ShowPanel("Profile2");
-                ShowMessage(Strings.Get(4), Strings.Get(900));
+                ShowMessage(Strings.Get(4), Strings.Get(Strings._OK));
                 return;
             }
         }
 
         if (phone.Length > 0 && phone.Length < 5) {
             ShowPanel("Profile2");
-            ShowMessage(Strings.Get(20), Strings.Get(900));
+            ShowMessage(Strings.Get(20), Strings.Get(Strings._OK));
             return;
         }
 
         if (payout == 0 && wallet.Length > 0 && wallet.Length < 26)
         {
             ShowPanel("Profile3");
-            ShowMessage(Strings.Get(21), Strings.Get(900));
+            ShowMessage(Strings.Get(21), Strings.Get(Strings._OK));
             return;
         }
 
@@ -823,7 +823,7 @@ public class GameGUI : MonoBehaviour
 
         if (screenName.Length < 3) {
             ShowPanel("Profile1");
-            ShowMessage(Strings.Get(22), Strings.Get(900));
+            ShowMessage(Strings.Get(22), Strings.Get(Strings._OK));
             return;
         }
 
