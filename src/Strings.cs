@@ -31,7 +31,7 @@ public class Strings
         if (langFiles == null)
         {
             langFiles = new Dictionary<int, string>();
-            TextAsset ta = (TextAsset)Resources.Load<TextAsset>("strings/strings");
+            TextAsset ta = Resources.Load<TextAsset>("strings/strings");
             // Lines are split on carriage returns only, so each piece after the first may begin
             // with a newline; SplitIdAndString trims it away.
             string[] asLines = ta.text.Split('\r');
@@ -66,12 +66,11 @@ public class Strings
                 LoadLanguageFile(l);
             }
 
-            TextUpdater[] txts = (TextUpdater[])UnityEngine.Object.FindObjectsOfType<TextUpdater>();
+            TextUpdater[] txts = UnityEngine.Object.FindObjectsOfType<TextUpdater>();
 
             for (int i = 0; i < txts.Length; i++)
             {
-                TextUpdater updater = txts[i];
-                updater.UpdateText();
+                txts[i].UpdateText();
             }
      
        }
@@ -103,7 +102,7 @@ public class Strings
 
     static void LoadLanguageFile(string lang)
     {
-        TextAsset ta = (TextAsset)Resources.Load<TextAsset>("strings/" + lang );
+        TextAsset ta = Resources.Load<TextAsset>("strings/" + lang );
         
         if (ta == null)
         {

@@ -20,12 +20,11 @@ public class StringsAsset : ScriptableObject
             else
                 cache.Clear();
             
-            TextUpdater[] txts = (TextUpdater[])UnityEngine.Object.FindObjectsOfType<TextUpdater>();
+            TextUpdater[] txts = UnityEngine.Object.FindObjectsOfType<TextUpdater>();
 
             for (int i = 0; i < txts.Length; i++)
             {
-                TextUpdater updater = txts[i];
-                updater.UpdateText();
+                txts[i].UpdateText();
             }
 
         }
