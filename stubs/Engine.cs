@@ -1,7 +1,7 @@
 /*
  * Stand-in for the Unity engine's object model: GameObject, Component, Transform, MonoBehaviour,
- * coroutines, scenes and the frame loop (see DESIGN "The engine stand-in"). Only the members the
- * game calls, plus Engine, the part the start and the console drive.
+ * coroutines, scenes and the frame loop. Only the members the game calls, plus Engine, the part
+ * the start and the console drive.
  */
 using System;
 using System.Collections;

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the screen, mouse and keyboard: a console that reads one command a line, acts on
  * the objects found by path (names joined by '/', from a root), then runs half a second of game
- * time. See DESIGN "The console" and the README for the commands.
+ * time. See the README for the commands.
  */
 using System;
 using System.Globalization;
