@@ -66,9 +66,9 @@ public class VehicleManager : Path
         // Integer Random.Range excludes its upper bound, so f is always a valid index; fabs must
         // not be empty.
         int f = Random.Range(0, fabs.Count);
-        GameObject prefab = GameObject.Instantiate(fabs[f]);
+        GameObject go = GameObject.Instantiate(fabs[f]);
 
-        Vehicle v = prefab.GetComponent<Vehicle>();
+        Vehicle v = go.GetComponent<Vehicle>();
         v.gameObject.transform.parent = transform;
         v.Go(this);
     }
